@@ -194,7 +194,7 @@ public class LogInHandler : MonoBehaviour
 		scLoadingSubtext.text = "Sorting through names";
 		
 		sName = oName.GetComponent<InputField>().text;
-		string sPassword = oPassword.GetComponent<InputField>().text;
+		sPassword = oPassword.GetComponent<InputField>().text;
 		string sConfirm = oConfirm.GetComponent<InputField>().text;
 		sAge = oAge.GetComponent<InputField>().text;
 		
