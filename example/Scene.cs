@@ -43,8 +43,7 @@ public static class Scene
 		Toggle male = Add<Toggle>("Male", login.oGender);
 		Toggle female = Add<Toggle>("Female", login.oGender);
 		male.isOn = true;
-		male.onValueChanged.AddListener(on => { if (on) login.ToggleGender("Male"); });
-		female.onValueChanged.AddListener(on => { if (on) login.ToggleGender("Female"); });
+		Group(new[] { male, female }, login.ToggleGender);
 		login.oMale = male.gameObject;
 		login.oFemale = female.gameObject;
 		login.oButtonGroup = Node("Buttons", area);
@@ -123,8 +122,7 @@ public static class Scene
 		Add<InputField>("Hint", max.gameObject);
 		max.onEndEdit.AddListener(text => contacts.MaxAge(max));
 		GameObject genders = Node("Gender", card);
-		foreach (string gender in new[] { "Male", "Female", "Any" })
-			Add<Toggle>(gender, genders).onValueChanged.AddListener(on => { if (on) contacts.GenderSelect(gender); });
+		Group(new[] { Add<Toggle>("Male", genders), Add<Toggle>("Female", genders), Add<Toggle>("Any", genders) }, contacts.GenderSelect);
 		Button("Ok", card, contacts.OkPreferencesButton);
 		Button("Cancel", card, contacts.CancelPreferencesButton);
 		messages.oOptionsPanel = Node("Options", overlay, false);
@@ -172,6 +170,18 @@ public static class Scene
 		copy.ThisText = copy.gameObject.AddComponent<Text>();
 		Label("Time", text.gameObject);
 		return item;
+	}
+
+	// Switched on, a toggle calls its handler with its name and switches the others off, as a toggle group does.
+	static void Group(Toggle[] toggles, System.Action<string> select)
+	{
+		foreach (Toggle toggle in toggles)
+			toggle.onValueChanged.AddListener(on =>
+			{
+				if (!on) return;
+				foreach (Toggle other in toggles) if (other != toggle) other.isOn = false;
+				select(toggle.name);
+			});
 	}
 
 	static GameObject Canvas(string name, bool active)
