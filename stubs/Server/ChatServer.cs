@@ -59,26 +59,29 @@ public class ChatServer
 	{
 		while (listener.IsListening)
 		{
-			HttpListenerContext context;
-			try { context = listener.GetContext(); }
-			catch (Exception) { return; }
-			string raw = context.Request.RawUrl;
-			int query = raw.IndexOf('?');
-			string path = (query < 0 ? raw : raw.Substring(0, query)).TrimStart('/');
-			string answer;
-			int status = 200;
-			try
-			{
-				lock (this) answer = Answer(path, HttpUtility.ParseQueryString(query < 0 ? "" : raw.Substring(query + 1)));
-				if (answer == null) (status, answer) = (404, "Not Found");
-			}
-			catch (Exception e) { (status, answer) = (500, e.Message); }
-			context.Response.StatusCode = status;
-			byte[] body = Encoding.UTF8.GetBytes(answer);
-			context.Response.ContentType = "text/plain; charset=utf-8";
-			context.Response.OutputStream.Write(body, 0, body.Length);
-			context.Response.Close();
+			try { Respond(listener.GetContext()); }
+			catch (Exception) { }  // a request cut off, or the server stopped
 		}
+	}
+
+	void Respond(HttpListenerContext context)
+	{
+		string raw = context.Request.RawUrl;
+		int query = raw.IndexOf('?');
+		string path = (query < 0 ? raw : raw.Substring(0, query)).TrimStart('/');
+		string answer;
+		int status = 200;
+		try
+		{
+			lock (this) answer = Answer(path, HttpUtility.ParseQueryString(query < 0 ? "" : raw.Substring(query + 1)));
+			if (answer == null) (status, answer) = (404, "Not Found");
+		}
+		catch (Exception e) { (status, answer) = (500, e.Message); }
+		context.Response.StatusCode = status;
+		byte[] body = Encoding.UTF8.GetBytes(answer);
+		context.Response.ContentType = "text/plain; charset=utf-8";
+		context.Response.OutputStream.Write(body, 0, body.Length);
+		context.Response.Close();
 	}
 
 	static long Now() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
