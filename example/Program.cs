@@ -75,7 +75,7 @@ public static class Program
 					break;
 				case "show":
 					foreach (string root in new[] { "Login", "Contacts", "Messenger", "Overlay" })
-						if (GameObject.Find(root) != null) Show(GameObject.Find(root).transform, root);
+						if (GameObject.Find(root) is GameObject shown) Show(shown.transform, root);
 					break;
 				case "":
 					break;
