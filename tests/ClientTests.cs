@@ -63,6 +63,8 @@ public class ClientTests : IDisposable
 
 	static string Text(string path) => Get<Text>(path).text;
 
+	static string Field(string path) => Get<InputField>(path).text;
+
 	static ContactsHandler Contacts => Get<ContactsHandler>("EventSystem");
 
 	void Register(string name, int age = 25, string gender = "Male") =>
@@ -74,6 +76,15 @@ public class ClientTests : IDisposable
 		Call($"addcontact.php?name={name}&contact={contact}&nick=Stranger");
 		Call($"addcontact.php?name={contact}&contact={name}&nick=Stranger");
 		Call($"lastmessage.php?name={name}&contact={contact}&message=&time={time}");
+	}
+
+	// A second phone for that user, registered with the push stand-in; it collects what is pushed to it.
+	List<string> Device(string name)
+	{
+		List<string> pushed = new List<string>();
+		OneSignal.Init("app", "project", (message, data, isActive) => pushed.Add(message));
+		OneSignal.GetIdsAvailable((id, token) => Call($"heartbeat.php?name={name}&pushkey={id}"));
+		return pushed;
 	}
 
 	long Send(string name, string contact, string text)
@@ -122,8 +133,8 @@ public class ClientTests : IDisposable
 		Run("tap Login/Window/Area/Buttons/Register");
 		Until(() => Text("Overlay/Loading/Header") == "Account Name Taken");
 		Until(() => !Active("Overlay"));
-		Assert.Equal("", Get<InputField>("Login/Window/Area/Name").text);
-		Assert.Equal("", Get<InputField>("Login/Window/Area/Confirm").text);
+		Assert.Equal("", Field("Login/Window/Area/Name"));
+		Assert.Equal("", Field("Login/Window/Area/Confirm"));
 
 		FillRegistration("alice", "25");
 		Run("tap Login/Window/Area/Gender/Female");
@@ -175,7 +186,7 @@ public class ClientTests : IDisposable
 		Run("type Login/Window/Area/Password wrong1");
 		Run("tap Login/Window/Area/Buttons/Login");
 		Until(() => Text("Overlay/Loading/Header") == "Log In Failed");
-		Assert.Equal("", Get<InputField>("Login/Window/Area/Password").text);
+		Assert.Equal("", Field("Login/Window/Area/Password"));
 		Until(() => !Active("Overlay"));
 		Assert.True(Active("Login"));
 
@@ -254,10 +265,7 @@ public class ClientTests : IDisposable
 		Register("bobby");
 		Befriend("alice", "bobby");
 		Send("bobby", "alice", "hey");
-		string bobbyDevice = null, pushed = null;
-		OneSignal.Init("app", "project", (message, data, isActive) => pushed = message);
-		OneSignal.GetIdsAvailable((id, token) => bobbyDevice = id);
-		Call("heartbeat.php?name=bobby&pushkey=" + bobbyDevice);
+		List<string> pushed = Device("bobby");
 		LogIn("alice");
 		OpenChat(0);
 		Assert.False(Get<Button>("Messenger/BottomBar/Send").interactable);
@@ -268,20 +276,19 @@ public class ClientTests : IDisposable
 		Until(() => Messages.childCount == 2);
 		Text time = Messages.GetChild(1).GetChild(0).GetChild(2).GetComponent<Text>();
 		Assert.Equal("<i>Sending</i>", time.text);
-		Until(() => pushed != null);
-		Assert.Equal("Stranger says: see you soon", pushed);
+		Until(() => pushed.Count > 0);
+		Assert.Equal(new[] { "Stranger says: see you soon" }, pushed);
 		Assert.Equal("see you soon", MessageText(1));
 		Assert.Equal(DateTime.Now.ToShortTimeString(), time.text);
 		Assert.EndsWith(",see you soon\n", Call("getmessages.php?sender=alice&receiver=bobby&since=0"));
 		Until(() => Call("getcontacts.php?name=bobby").Contains(":see+you+soon:"));
 		Assert.Equal("see you soon", Contacts.oContacts[0].transform.GetChild(0).GetComponent<Text>().text);
 
-		pushed = null;
 		Call("block.php?name=bobby&contact=alice");
 		Run("type Messenger/BottomBar/Input anyone there");
 		Run("tap Messenger/BottomBar/Send");
 		Run("wait 2");
-		Assert.Null(pushed);
+		Assert.Single(pushed);
 		Assert.DoesNotContain("anyone there", Call("getmessages.php?sender=alice&receiver=bobby&since=0"));
 	}
 
@@ -364,20 +371,17 @@ public class ClientTests : IDisposable
 		Call("search.php?name=erik&search=true");
 		Call("search.php?name=bobby&search=true");
 		Call("updatepreferences.php?name=erik&preference=Male&minage=18&maxage=99");
-		string bobbyDevice = null, pushed = null;
-		OneSignal.Init("app", "project", (message, data, isActive) => pushed = message);
-		OneSignal.GetIdsAvailable((id, token) => bobbyDevice = id);
-		Call("heartbeat.php?name=bobby&pushkey=" + bobbyDevice);
+		List<string> pushed = Device("bobby");
 		LogIn("alice");
 
 		Run("tap Contacts/Find");
-		Assert.Equal("18", Get<InputField>("Overlay/Preferences/Card/Age/Min").text);
-		Assert.Equal("99", Get<InputField>("Overlay/Preferences/Card/Age/Max").text);
+		Assert.Equal("18", Field("Overlay/Preferences/Card/Age/Min"));
+		Assert.Equal("99", Field("Overlay/Preferences/Card/Age/Max"));
 		Assert.True(Get<Toggle>("Overlay/Preferences/Card/Gender/Any").isOn);
 		Run("tap Overlay/Preferences/Card/Gender/Male");
 		Run("tap Overlay/Preferences/Card/Ok");
 		Until(() => Text("Overlay/Loading/Header") == "New Friend Found");
-		Assert.Equal("New Friend found! Say hello!", pushed);
+		Assert.Equal(new[] { "New Friend found! Say hello!" }, pushed);
 		Assert.StartsWith("bobby:Stranger:", Call("getcontacts.php?name=alice"));
 		Assert.StartsWith("alice:Stranger:", Call("getcontacts.php?name=bobby"));
 		Assert.EndsWith(",false,", Call("login.php?name=bobby&password=secret1"));
@@ -411,27 +415,27 @@ public class ClientTests : IDisposable
 		Run("tap Contacts/Find");
 		Run("type Overlay/Preferences/Card/Age/Max 40");
 		Run("type Overlay/Preferences/Card/Age/Min 10");
-		Assert.Equal("18", Get<InputField>("Overlay/Preferences/Card/Age/Min").text);
-		Assert.Equal("18", Get<InputField>("Overlay/Preferences/Card/Age/Min/Hint").text);
+		Assert.Equal("18", Field("Overlay/Preferences/Card/Age/Min"));
+		Assert.Equal("18", Field("Overlay/Preferences/Card/Age/Min/Hint"));
 		Run("type Overlay/Preferences/Card/Age/Min 50");
-		Assert.Equal("40", Get<InputField>("Overlay/Preferences/Card/Age/Min").text);
+		Assert.Equal("40", Field("Overlay/Preferences/Card/Age/Min"));
 		Run("type Overlay/Preferences/Card/Age/Max 10");
-		Assert.Equal("40", Get<InputField>("Overlay/Preferences/Card/Age/Max").text);
+		Assert.Equal("40", Field("Overlay/Preferences/Card/Age/Max"));
 		Run("type Overlay/Preferences/Card/Age/Min");
-		Assert.Equal("40", Get<InputField>("Overlay/Preferences/Card/Age/Min").text);
+		Assert.Equal("40", Field("Overlay/Preferences/Card/Age/Min"));
 
 		Run("tap Overlay/Preferences/Card/Cancel");
 		Run("tap Contacts/AppBar/Logout");
 		NewRun();
 		LogIn("timmy");
 		Run("tap Contacts/Find");
-		Assert.Equal("13", Get<InputField>("Overlay/Preferences/Card/Age/Min").text);
-		Assert.Equal("17", Get<InputField>("Overlay/Preferences/Card/Age/Max").text);
+		Assert.Equal("13", Field("Overlay/Preferences/Card/Age/Min"));
+		Assert.Equal("17", Field("Overlay/Preferences/Card/Age/Max"));
 		Run("type Overlay/Preferences/Card/Age/Max 30");
-		Assert.Equal("17", Get<InputField>("Overlay/Preferences/Card/Age/Max").text);
-		Assert.Equal("17", Get<InputField>("Overlay/Preferences/Card/Age/Max/Hint").text);
+		Assert.Equal("17", Field("Overlay/Preferences/Card/Age/Max"));
+		Assert.Equal("17", Field("Overlay/Preferences/Card/Age/Max/Hint"));
 		Run("type Overlay/Preferences/Card/Age/Min 10");
-		Assert.Equal("13", Get<InputField>("Overlay/Preferences/Card/Age/Min").text);
+		Assert.Equal("13", Field("Overlay/Preferences/Card/Age/Min"));
 	}
 
 	[Fact]
