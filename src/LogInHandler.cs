@@ -77,8 +77,10 @@ public class LogInHandler : MonoBehaviour
 		oIndicator.active = true;
 		scLoadingSubtext.text = "Hang in there!";
 
-		string sLoginURL = sURL + "login.php?name=" + WWW.EscapeURL(sName) + "&password=" + WWW.EscapeURL(sPassword);
-		WWW www = new WWW (sLoginURL);
+		WWWForm form = new WWWForm();
+		form.AddField("password", sPassword);
+		string sLoginURL = sURL + "login.php?name=" + WWW.EscapeURL(sName);
+		WWW www = new WWW (sLoginURL, form);
 		yield return www;
 		
 		if (www.error != null) { yield break; }
@@ -209,8 +211,10 @@ public class LogInHandler : MonoBehaviour
 			oIndicator.active = true;
 			scLoadingSubtext.text = "Welcome to Idle Chat";
 			
-			sRegisterURL = sURL + "register.php?name=" + WWW.EscapeURL(sName) + "&password=" + WWW.EscapeURL(sPassword) + "&age=" + sAge + "&gender=" + sGender;
-			www = new WWW (sRegisterURL);
+			WWWForm form = new WWWForm();
+			form.AddField("password", sPassword);
+			sRegisterURL = sURL + "register.php?name=" + WWW.EscapeURL(sName) + "&age=" + sAge + "&gender=" + sGender;
+			www = new WWW (sRegisterURL, form);
 			yield return www;
 			if (www.error != null) { yield break; }
 			

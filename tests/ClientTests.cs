@@ -55,7 +55,10 @@ public class ClientTests : IDisposable
 		Assert.True(condition());
 	}
 
-	string Call(string path) => http.GetStringAsync(url + path).Result;
+	// A password goes in a POST body, as the client sends it.
+	string Call(string path, string password = null) =>
+		(password == null ? http.GetAsync(url + path) : http.PostAsync(url + path, new FormUrlEncodedContent(new Dictionary<string, string> { { "password", password } })))
+			.Result.Content.ReadAsStringAsync().Result;
 
 	static bool Active(string path) => GameObject.Find(path) != null;
 
@@ -68,7 +71,7 @@ public class ClientTests : IDisposable
 	static ContactsHandler Contacts => Get<ContactsHandler>("EventSystem");
 
 	void Register(string name, int age = 25, string gender = "Male") =>
-		Call($"register.php?name={name}&password=secret1&age={age}&gender={gender}");
+		Call($"register.php?name={name}&age={age}&gender={gender}", "secret1");
 
 	// Each user gives the other the nick "Stranger"; the row's time orders the list.
 	void Befriend(string name, string contact, long time = 1000)
@@ -141,7 +144,7 @@ public class ClientTests : IDisposable
 		Run("tap Login/Window/Area/Buttons/Register");
 		Until(() => Active("Contacts"));
 		Assert.False(Active("Login"));
-		Assert.Equal("alice,25,Female,Any,18,99,false,", Call("login.php?name=alice&password=secret1"));
+		Assert.Equal("alice,25,Female,Any,18,99,false,", Call("login.php?name=alice", "secret1"));
 	}
 
 	[Fact]
@@ -384,7 +387,7 @@ public class ClientTests : IDisposable
 		Assert.Equal(new[] { "New Friend found! Say hello!" }, pushed);
 		Assert.StartsWith("bobby:Stranger:", Call("getcontacts.php?name=alice"));
 		Assert.StartsWith("alice:Stranger:", Call("getcontacts.php?name=bobby"));
-		Assert.EndsWith(",false,", Call("login.php?name=bobby&password=secret1"));
+		Assert.EndsWith(",false,", Call("login.php?name=bobby", "secret1"));
 		Until(() => !Active("Overlay"));
 		Assert.Equal("Stranger", Text("Contacts/Area/Section/0/Nick"));
 
@@ -394,12 +397,12 @@ public class ClientTests : IDisposable
 		Until(() => Active("Contacts/Find/Searching") && !Active("Overlay"));
 		Assert.False(Active("Contacts/Find/Idle"));
 		Assert.True(Active("Contacts/FindIndicator"));
-		Assert.Equal("alice,25,Female,Male,18,35,true,", Call("login.php?name=alice&password=secret1"));
+		Assert.Equal("alice,25,Female,Male,18,35,true,", Call("login.php?name=alice", "secret1"));
 
 		Run("tap Contacts/Find");
 		Until(() => Active("Contacts/Find/Idle"));
 		Assert.False(Active("Overlay/Preferences"));
-		Assert.EndsWith(",false,", Call("login.php?name=alice&password=secret1"));
+		Assert.EndsWith(",false,", Call("login.php?name=alice", "secret1"));
 
 		Run("tap Contacts/Find");
 		Run("tap Overlay/Preferences/Card/Cancel");

@@ -337,19 +337,29 @@ namespace UnityEngine
 		public static void Save() => File.WriteAllText(path, JsonSerializer.Serialize(Values));
 	}
 
-	// A real HTTP GET of the URL; a coroutine that yields it resumes once it is done.
+	// Fields sent as a url-encoded POST body.
+	public sealed class WWWForm
+	{
+		internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+		public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
+	}
+
+	// A real HTTP GET of the URL, or a POST with a form; a coroutine that yields it resumes once it is done.
 	public sealed class WWW
 	{
 		static readonly HttpClient client = new HttpClient();
 		readonly Task<(string text, string error)> result;
 
-		public WWW(string url) { result = Get(url); }
+		public WWW(string url) { result = Get(url, null); }
 
-		static async Task<(string, string)> Get(string url)
+		public WWW(string url, WWWForm form) { result = Get(url, form); }
+
+		static async Task<(string, string)> Get(string url, WWWForm form)
 		{
 			try
 			{
-				using HttpResponseMessage response = await client.GetAsync(url).ConfigureAwait(false);
+				using HttpResponseMessage response = await (form == null ? client.GetAsync(url) : client.PostAsync(url, new FormUrlEncodedContent(form.fields))).ConfigureAwait(false);
 				string body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 				return response.IsSuccessStatusCode ? (body, null) : ("", (int)response.StatusCode + " " + response.ReasonPhrase);
 			}

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -73,7 +74,8 @@ public class ChatServer
 		int status = 200;
 		try
 		{
-			lock (this) answer = Answer(path, HttpUtility.ParseQueryString(query < 0 ? "" : raw.Substring(query + 1)));
+			string form = new StreamReader(context.Request.InputStream).ReadToEnd();
+			lock (this) answer = Answer(path, HttpUtility.ParseQueryString(query < 0 ? "" : raw.Substring(query + 1)), HttpUtility.ParseQueryString(form));
 			if (answer == null) (status, answer) = (404, "Not Found");
 		}
 		catch (Exception e) { (status, answer) = (500, e.Message); }
@@ -93,7 +95,8 @@ public class ChatServer
 	static bool Fits(int age, string gender, int minage, int maxage, string preference) =>
 		age >= minage && age <= maxage && (preference == "Any" || preference == gender);
 
-	string Answer(string path, NameValueCollection q)
+	// The password comes in the POST body (form), the rest in the query.
+	string Answer(string path, NameValueCollection q, NameValueCollection form)
 	{
 		users.TryGetValue(q["name"] ?? "", out User user);
 		Row row = RowOf(q["name"], q["contact"]);
@@ -104,10 +107,10 @@ public class ChatServer
 			case "register.php":
 				if (user != null) return "false";
 				int age = int.Parse(q["age"]);
-				users[q["name"]] = new User { name = q["name"], password = q["password"], age = age, gender = q["gender"], minage = age < 18 ? 13 : 18, maxage = age < 18 ? 17 : 99 };
+				users[q["name"]] = new User { name = q["name"], password = form["password"], age = age, gender = q["gender"], minage = age < 18 ? 13 : 18, maxage = age < 18 ? 17 : 99 };
 				return "true";
 			case "login.php":
-				if (user == null || user.password != q["password"]) return "false";
+				if (user == null || user.password != form["password"]) return "false";
 				return string.Join(",", user.name, user.age, user.gender, user.preference, user.minage, user.maxage, Bool(user.searching)) + ",";
 			case "heartbeat.php":
 				user.pushkey = q["pushkey"] ?? "";
