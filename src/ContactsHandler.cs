@@ -182,8 +182,8 @@ public class ContactsHandler : MonoBehaviour {
 
 		//Adjust the number of contacts displayed by adding and subtracting gameobjects 
 		if (oContacts.Length != iNumberOfLines) {
-			//Subtract the number of gameobjects to match the total number of contacts
-			for (int i = Mathf.Clamp(iNumberOfLines - 1, 0, iNumberOfLines); i < oContacts.Length; i++)
+			//Remove the old gameobjects, the cards are all made anew below
+			for (int i = 0; i < oContacts.Length; i++)
 				Destroy (oContacts [i]);
 			//Initialize empty array of gameobjects to store all of the user messenger display cards
 			oContacts = new GameObject[iNumberOfLines];

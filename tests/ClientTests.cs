@@ -371,6 +371,8 @@ public class ClientTests : IDisposable
 		Register("alice", 25, "Female");
 		Register("bobby", 30, "Male");
 		Register("erik", 40, "Male");
+		Register("carol");
+		Befriend("alice", "carol");
 		Call("search.php?name=erik&search=true");
 		Call("search.php?name=bobby&search=true");
 		Call("updatepreferences.php?name=erik&preference=Male&minage=18&maxage=99");
@@ -390,6 +392,7 @@ public class ClientTests : IDisposable
 		Assert.EndsWith(",false,", Call("login.php?name=bobby", "secret1"));
 		Until(() => !Active("Overlay"));
 		Assert.Equal("Stranger", Text("Contacts/Area/Section/0/Nick"));
+		Assert.Equal(2, GameObject.Find("Contacts/Area/Section").transform.childCount);
 
 		Run("tap Contacts/Find");
 		Run("type Overlay/Preferences/Card/Age/Max 35");
