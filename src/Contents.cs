@@ -64,6 +64,8 @@ public class Contents : MonoBehaviour
                         // finger relative to dialogStart.
                         this.mouseStart = Input.mousePosition;
                         this.totalMoved = 0;
+                        this.SwipeVelocity = 0;
+                        this.sampledPosition = new float[this.Samples];
                         this.bTouched = true;
                     }
                 }
@@ -78,14 +80,15 @@ public class Contents : MonoBehaviour
                     if (this.scEventSystem.currentSelectedGameObject == this.oSelectable && this.bTouched)
                     {
                         this.lastPosition = this.uiBase.rectTransform.anchoredPosition.x;
-                        this.totalMoved = Mathf.Abs(this.uiBase.rectTransform.anchoredPosition.x + this.lastPosition);
+                        this.totalMoved = Mathf.Abs(this.uiBase.rectTransform.anchoredPosition.x - this.dialogStart.x);
                         this.uiBase.rectTransform.anchoredPosition = new Vector2(this.dialogStart.x + (((Vector2)Input.mousePosition) - this.mouseStart).x, this.uiBase.rectTransform.anchoredPosition.y);
                         int i = 0;
+                        this.SwipeVelocity = 0;
                         // Shifts the window left by one slot, dropping the oldest per-frame delta
-                        // so the newest can go in the last slot.
+                        // so the newest can go in the last slot, and sums the deltas that stay.
                         while (i < this.Samples - 1)
                         {
-                            this.SwipeVelocity += this.sampledPosition[i];
+                            this.SwipeVelocity += this.sampledPosition[i + 1];
                             this.sampledPosition[i] = this.sampledPosition[i + 1];
                             i++;
                         }
@@ -93,7 +96,7 @@ public class Contents : MonoBehaviour
                         // from 40 to 55 stores 15.
                         this.sampledPosition[this.Samples - 1] = this.uiBase.rectTransform.anchoredPosition.x - this.lastPosition;
                         this.SwipeVelocity += this.sampledPosition[this.Samples - 1];
-                        // Divides the running sum by the sample count; with Samples = 3, a sum of
+                        // Divides the window's sum by the sample count; with Samples = 3, a sum of
                         // 45 gives a velocity of 15.
                         this.SwipeVelocity /= UnityBuiltins.parseFloat(this.Samples);
                     }
@@ -104,7 +107,7 @@ public class Contents : MonoBehaviour
         {
             if (Input.GetTouch(0).phase == TouchPhase.Canceled || Input.GetTouch(0).phase == TouchPhase.Ended)
             {
-                if (this.scEventSystem.IsPointerOverGameObject())
+                if (this.scEventSystem.IsPointerOverGameObject(Input.GetTouch(0).fingerId))
                 {
                     if (this.scEventSystem.currentSelectedGameObject == this.oSelectable && this.bTouched)
                     {

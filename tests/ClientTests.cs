@@ -493,6 +493,13 @@ public class ClientTests : IDisposable
 		Until(() => !Active("Overlay/Notification"));
 		Assert.InRange(Time.time - shown, 0f, 2f);
 		Assert.False(Active("Messenger"));
+
+		// A small drag after that fast swipe is a tap: the card snaps back and the chat opens.
+		Push("and again");
+		Until(() => Active("Overlay/Notification") && Get<Image>("Overlay/Notification").rectTransform.anchoredPosition.y <= -96);
+		Run("swipe Overlay/Notification 8");
+		Assert.Equal(0, Get<Image>("Overlay/Notification").rectTransform.anchoredPosition.x);
+		Until(() => Active("Messenger"));
 	}
 
 	[Fact]

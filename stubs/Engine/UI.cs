@@ -115,8 +115,6 @@ namespace UnityEngine.EventSystems
 		public static bool pointerOver;
 		public GameObject currentSelectedGameObject;
 
-		public bool IsPointerOverGameObject() => pointerOver;
-
 		public bool IsPointerOverGameObject(int pointerId) => pointerOver;
 	}
 }
