@@ -369,6 +369,12 @@ public class MessageHandler : MonoBehaviour
 					oItem.transform.GetChild(0).GetChild(1).GetComponent<Text>().fontSize = (int)this.scContactsHandler.scSizeHandler.fFontSize;
 					oItem.transform.GetChild(0).GetComponent<Text>().text = sMessage;
 				}
+				else if (www.text.Substring(i, 1) == "\n")
+				{
+					iField = 0;
+					sMessage = www.text.Substring(iStart, i - iStart);
+					iStart = i + 1;
+				}
 				if (i == www.text.Length - 1)
 				{
 					do

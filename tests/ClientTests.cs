@@ -307,6 +307,13 @@ public class ClientTests : IDisposable
 		Send("bobby", "alice", "second");
 		Until(() => Messages.childCount == 2);
 		Assert.Equal("second", MessageText(1));
+		// In the next poll a line of her own, sent from another phone, comes before the contact's.
+		float polled = Time.time;
+		Send("alice", "bobby", "from my other phone");
+		Send("bobby", "alice", "third");
+		Until(() => Messages.childCount == 3);
+		Assert.InRange(Time.time - polled, 0f, 7f);
+		Assert.Equal("third", MessageText(2));
 
 		Run("tap Messenger/AppBar/Back");
 		Program.Step();
