@@ -83,7 +83,7 @@ public class LogInHandler : MonoBehaviour
 		WWW www = new WWW (sLoginURL, form);
 		yield return www;
 		
-		if (www.error != null) { yield break; }
+		if (www.error != null) { oIndicator.active = false; oLoadingPanel.active = false; oOverlayCanvas.active = false; yield break; }
 		
 		if(www.text != "false")
 		{
@@ -203,7 +203,7 @@ public class LogInHandler : MonoBehaviour
 		string sRegisterURL = sURL + "checkname.php?name=" + WWW.EscapeURL(sName);
 		WWW www = new WWW (sRegisterURL);
 		yield return www;
-		if (www.error != null) { yield break; }
+		if (www.error != null) { oIndicator.active = false; oLoadingPanel.active = false; oOverlayCanvas.active = false; yield break; }
 		
 		if(www.text == "false")
 		{
@@ -216,11 +216,20 @@ public class LogInHandler : MonoBehaviour
 			sRegisterURL = sURL + "register.php?name=" + WWW.EscapeURL(sName) + "&age=" + sAge + "&gender=" + sGender;
 			www = new WWW (sRegisterURL, form);
 			yield return www;
-			if (www.error != null) { yield break; }
+			if (www.error != null) { oIndicator.active = false; oLoadingPanel.active = false; oOverlayCanvas.active = false; yield break; }
 			
 			if(www.text == "true")
 			{
 				LoggedIn();
+			}
+			else
+			{
+				oIndicator.active = false;
+				scLoadingText.text = "Registration Failed";
+				scLoadingSubtext.text = "Please try again.";
+				yield return new WaitForSeconds(3);
+				oLoadingPanel.active = false;
+				oOverlayCanvas.active = false;
 			}
 		}
 		else

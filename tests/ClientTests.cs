@@ -145,6 +145,13 @@ public class ClientTests : IDisposable
 		Until(() => Active("Contacts"));
 		Assert.False(Active("Login"));
 		Assert.Equal("alice,25,Female,Any,18,99,false,", Call("login.php?name=alice", "secret1"));
+
+		// With the server gone the overlay goes away again.
+		Run("tap Contacts/AppBar/Logout");
+		server.Stop();
+		FillRegistration("carol", "25");
+		Run("tap Login/Window/Area/Buttons/Register");
+		Until(() => !Active("Overlay"));
 	}
 
 	[Fact]
@@ -196,6 +203,12 @@ public class ClientTests : IDisposable
 		LogIn("alice");
 		Assert.False(Active("Login"));
 		Assert.Equal("Stranger", Text("Contacts/Area/Section/0/Nick"));
+
+		Run("tap Contacts/AppBar/Logout");
+		server.Stop();
+		Run("tap Login/Window/Area/Buttons/Login");
+		Until(() => !Active("Overlay"));
+		Assert.True(Active("Login"));
 	}
 
 	[Fact]
