@@ -407,8 +407,10 @@ public class ContactsHandler : MonoBehaviour {
 		WWW www = new WWW (sPreferencesURL);
 
 		yield return www;
-		if (www.error != null)
+		if (www.error != null) {
+			oOverlayCanvas.active = false; oLoadingPanel.active = false; oIndicator.active = false;
 			yield break;
+		}
 
 		//Ask the server for someone matching the preferences
 		string sFindFriendURL = sURL + "findfriend.php?" +
@@ -421,8 +423,10 @@ public class ContactsHandler : MonoBehaviour {
 		www = new WWW (sFindFriendURL);
 
 		yield return www;
-		if (www.error != null)
+		if (www.error != null) {
+			oOverlayCanvas.active = false; oLoadingPanel.active = false; oIndicator.active = false;
 			yield break;
+		}
 
 		//The response is the name of the person that is a pair 
 		if (www.text == "%Empty") {

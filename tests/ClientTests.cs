@@ -430,6 +430,11 @@ public class ClientTests : IDisposable
 		Run("tap Contacts/Find");
 		Run("tap Overlay/Preferences/Card/Cancel");
 		Assert.False(Active("Overlay"));
+
+		server.Stop();
+		Run("tap Contacts/Find");
+		Run("tap Overlay/Preferences/Card/Ok");
+		Until(() => !Active("Overlay"));
 	}
 
 	[Fact]
