@@ -456,7 +456,7 @@ public class ContactsHandler : MonoBehaviour {
 				string sPushkey = null;
 
 				yield return StartCoroutine (CreateContact (sContact, sName));
-				StartCoroutine (CreateContact (sName, sContact));
+				yield return StartCoroutine (CreateContact (sName, sContact));
 
 				string sGetPushkey = sURL + "getpushkey.php?" +
 					"name=" + sContact;
@@ -467,8 +467,9 @@ public class ContactsHandler : MonoBehaviour {
 
 				sPushkey = www.text;
 
-				//Notifies the new friend
-				scMessengerHandler.FriendPush (sPushkey);
+				//Notifies the new friend, if the server gave a push key
+				if (www.error == null && sPushkey != string.Empty)
+					scMessengerHandler.FriendPush (sPushkey);
 
 				yield return StartCoroutine (GetContacts ());
 

@@ -315,7 +315,7 @@ public class LogInHandler : MonoBehaviour
 		
 		if(oAge.GetComponent<InputField>().text.Length > 0 && oSelected != oAge && LoginPhase == 1)
 		{
-			if(int.Parse(oAge.GetComponent<InputField>().text) < 13)
+			if(int.TryParse(oAge.GetComponent<InputField>().text, out int iAge) && iAge < 13)
 			{
 				oAge.transform.FindChild("ErrorText").GetComponent<Text>().text = "Min age 13";
 			}
@@ -342,7 +342,7 @@ public class LogInHandler : MonoBehaviour
 			}
 			else
 			{
-				if(int.Parse(oAge.GetComponent<InputField>().text) < 13)
+				if(!int.TryParse(oAge.GetComponent<InputField>().text, out int iAge) || iAge < 13)
 				{
 					oButtonRegister.GetComponent<Button>().interactable = false;
 				}

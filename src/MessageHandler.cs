@@ -111,7 +111,7 @@ public class MessageHandler : MonoBehaviour
 
 	private static void HandleNotification(string message, Dictionary<string, object> additionalData, bool isActive)
 	{
-		GameObject gameObject = new GameObject();
+		GameObject gameObject;
 		string[] data = new string[]
 		{
 			(string)additionalData["Contact"],

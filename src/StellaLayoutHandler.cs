@@ -38,9 +38,9 @@ public class SizeHandler : MonoBehaviour {
 	// Use this for initialization  
 	public IEnumerator Start () {
 		fScreenDPI			= Screen.dpi;
-		// Screen.dpi is not usable in the Windows editor, so a fixed density stands in there;
-		// otherwise fRealScreenSize would divide by that value.
-		if ( Application.platform == RuntimePlatform.WindowsEditor ) fScreenDPI = 256.0f;
+		// Screen.dpi is not usable in the Windows editor, nor where the engine reports none (0), so a
+		// fixed density stands in there; otherwise fRealScreenSize would divide by that value.
+		if ( Application.platform == RuntimePlatform.WindowsEditor || fScreenDPI == 0 ) fScreenDPI = 256.0f;
 		// Physical screen size in inches, e.g. 1080 px at 256 dpi gives about 4.2.
 		fRealScreenSize.x	= Screen.width/fScreenDPI;
 		fRealScreenSize.y	= Screen.height/fScreenDPI;
@@ -52,6 +52,7 @@ public class SizeHandler : MonoBehaviour {
 		// are stretched to the full pixel height of the screen.
 		scLoginFixedPanel.rectTransform.SetInsetAndSizeFromParentEdge( RectTransform.Edge.Top, 0, Screen.height );
 		scContactsFixedPanel.rectTransform.SetInsetAndSizeFromParentEdge( RectTransform.Edge.Top, 0, Screen.height );
+		scMessengerFixedPanel.rectTransform.SetInsetAndSizeFromParentEdge( RectTransform.Edge.Top, 0, Screen.height );
 		scOverlayFixedPanel.rectTransform.SetInsetAndSizeFromParentEdge( RectTransform.Edge.Top, 0, Screen.height );
 	}
 
@@ -169,11 +170,9 @@ public class SizeHandler : MonoBehaviour {
 		// Width is taken from the icon's current height so it comes out square; this reads rect
 		// after the anchored position change.
 		var fIconWidth		= uiContactsAppIcon.rectTransform.rect.height;
-		// This icon changes offsetMax, while the messenger icon and the logout button change
-		// sizeDelta.
-		var sizeDelta		= uiContactsAppIcon.rectTransform.offsetMax;
+		var sizeDelta		= uiContactsAppIcon.rectTransform.sizeDelta;
 		sizeDelta.x		= fIconWidth;
-		uiContactsAppIcon.rectTransform.offsetMax	= sizeDelta;
+		uiContactsAppIcon.rectTransform.sizeDelta	= sizeDelta;
 
 		var	fNameOffset	= Mathf.Round(64 * fRatio);
 		var anchoredPosition3	= uiContactsAppName.rectTransform.anchoredPosition;
