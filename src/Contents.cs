@@ -4,11 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Boo;
-using Boo.Lang;
-using Boo.Lang.Runtime;
-using UnityScript;
-using UnityScript.Lang;
 [Serializable]
 public class Contents : MonoBehaviour
 {
@@ -58,7 +53,7 @@ public class Contents : MonoBehaviour
             {
                 if (Input.GetTouch(0).phase == TouchPhase.Began)
                 {
-                    if (this.scEventSystem.currentSelectedGameObject == this.oSelectable && !(this.bTouched))
+                    if (this.scEventSystem.currentSelectedGameObject == this.oSelectable && !this.bTouched)
                     {
                         // The drag is measured from where the touch began, so the card follows the
                         // finger relative to dialogStart.
@@ -81,7 +76,7 @@ public class Contents : MonoBehaviour
                     {
                         this.lastPosition = this.uiBase.rectTransform.anchoredPosition.x;
                         this.totalMoved = Mathf.Abs(this.uiBase.rectTransform.anchoredPosition.x - this.dialogStart.x);
-                        this.uiBase.rectTransform.anchoredPosition = new Vector2(this.dialogStart.x + (((Vector2)Input.mousePosition) - this.mouseStart).x, this.uiBase.rectTransform.anchoredPosition.y);
+                        this.uiBase.rectTransform.anchoredPosition = new Vector2(this.dialogStart.x + ((Vector2)Input.mousePosition - this.mouseStart).x, this.uiBase.rectTransform.anchoredPosition.y);
                         int i = 0;
                         this.SwipeVelocity = 0;
                         // Shifts the window left by one slot, dropping the oldest per-frame delta
@@ -98,7 +93,7 @@ public class Contents : MonoBehaviour
                         this.SwipeVelocity += this.sampledPosition[this.Samples - 1];
                         // Divides the window's sum by the sample count; with Samples = 3, a sum of
                         // 45 gives a velocity of 15.
-                        this.SwipeVelocity /= UnityBuiltins.parseFloat(this.Samples);
+                        this.SwipeVelocity /= this.Samples;
                     }
                 }
             }
@@ -112,17 +107,17 @@ public class Contents : MonoBehaviour
                     if (this.scEventSystem.currentSelectedGameObject == this.oSelectable && this.bTouched)
                     {
                         this.bTouched = false;
-                        print(RuntimeServices.op_Addition("total moved: ", this.totalMoved));
+                        print("total moved: " + this.totalMoved);
                         // A tap moves less than 10 units in total, so it counts as opening the
                         // contact rather than as a drag.
-                        if (!(this.totalMoved >= 10))
+                        if (this.totalMoved < 10)
                         {
                             this.scContactsHandler.OpenContact(this.Contact, this.Nick, this.PlayerID, this.YourNick);
                         }
                         // Only a swipe faster than VelocityThreshold in either direction throws
                         // the card off; a slower one snaps it back. bDismissing keeps a second
                         // dismissal from starting.
-                        if (!(Mathf.Abs(this.SwipeVelocity) <= this.VelocityThreshold) && !(this.bDismissing))
+                        if (Mathf.Abs(this.SwipeVelocity) > this.VelocityThreshold && !this.bDismissing)
                         {
                             this.StartCoroutine(this.Dismiss(this.SwipeVelocity));
                         }
@@ -141,11 +136,11 @@ public class Contents : MonoBehaviour
     public virtual void ContentsButton()
     {
         this.bTouched = false;
-        if (!(this.totalMoved >= 10))
+        if (this.totalMoved < 10)
         {
             this.scContactsHandler.OpenContact(this.Contact, this.Nick, this.PlayerID, this.YourNick);
         }
-        if (!(Mathf.Abs(this.SwipeVelocity) <= this.VelocityThreshold) && !(this.bDismissing))
+        if (Mathf.Abs(this.SwipeVelocity) > this.VelocityThreshold && !this.bDismissing)
         {
             this.StartCoroutine(this.Dismiss(this.SwipeVelocity));
         }
@@ -161,7 +156,7 @@ public class Contents : MonoBehaviour
         this.bDismissing = false;
         // The overlay may already be shown by another card; its image is hidden only when this
         // card turns the overlay on.
-        if (!(this.oOverlay.active))
+        if (!this.oOverlay.active)
         {
             this.oOverlay.active = true;
             this.uiOverlay.gameObject.active = false;
@@ -169,8 +164,8 @@ public class Contents : MonoBehaviour
         this.uiBase.gameObject.active = true;
         while (true)
         {
-            // Covers a tenth of the remaining distance per 1/60 s, so the drop slows as it nears
-            // fGoalPoint.
+            // Covers a sixth of the remaining distance per 1/60 s frame, so the drop slows as it
+            // nears fGoalPoint.
             this.uiBase.rectTransform.anchoredPosition = new Vector2(this.uiBase.rectTransform.anchoredPosition.x, this.uiBase.rectTransform.anchoredPosition.y + (-(this.uiBase.rectTransform.anchoredPosition.y - this.fGoalPoint) * 10 * Time.deltaTime));
             yield return null;
             // Stops within half a unit of the goal, or as soon as a touch grabs the card.
@@ -183,7 +178,7 @@ public class Contents : MonoBehaviour
         yield return new WaitForSeconds(5f);
         // Auto-dismisses only if the user is not holding the card and no swipe has already thrown
         // it.
-        if (!(this.bDismissing) && !(this.bTouched))
+        if (!this.bDismissing && !this.bTouched)
         {
             this.StartCoroutine(this.Dismiss(10f));
         }
@@ -198,7 +193,7 @@ public class Contents : MonoBehaviour
             this.uiBase.rectTransform.anchoredPosition = new Vector2(this.uiBase.rectTransform.anchoredPosition.x + (this.uiBase.rectTransform.anchoredPosition.x * Mathf.Abs(startSpeed) * Time.deltaTime + startSpeed), this.uiBase.rectTransform.anchoredPosition.y);
             yield return null;
             // Finishes once the card is more than two screen widths off centre.
-            if (!(Mathf.Abs(this.uiBase.rectTransform.anchoredPosition.x) < Screen.width * 2))
+            if (Mathf.Abs(this.uiBase.rectTransform.anchoredPosition.x) >= Screen.width * 2)
             {
                 break;
             }

@@ -8,14 +8,6 @@ namespace Boo.Lang
 	public class Hash : Hashtable { }
 }
 
-namespace Boo.Lang.Runtime
-{
-	public static class RuntimeServices
-	{
-		public static string op_Addition(string lhs, object rhs) => lhs + rhs;
-	}
-}
-
 namespace UnityScript.Lang
 {
 	public class Array
@@ -32,10 +24,5 @@ namespace UnityScript.Lang
 			items.RemoveAt(0);
 			return first;
 		}
-	}
-
-	public static class UnityBuiltins
-	{
-		public static float parseFloat(int value) => value;
 	}
 }
