@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 
@@ -9,17 +8,13 @@ public class ContactItemInit : MonoBehaviour
 {
     public ContactsHandler scContactsHandler;
 
-    public ContactItemInit()
-    {
-    }
-
     public virtual void Start()
     {
         // Needs a GameObject named "EventSystem" holding a ContactsHandler; if none is found, Find
         // returns null and this line throws.
-        scContactsHandler = ((ContactsHandler)(GameObject.Find("EventSystem").GetComponent(typeof(ContactsHandler))));
+        scContactsHandler = GameObject.Find("EventSystem").GetComponent<ContactsHandler>();
         // Passes the parent object, not this button, so the handler gets the whole contact entry.
-        this.gameObject.GetComponent<Button>().onClick.AddListener(() => scContactsHandler.ContactButton(((GameObject)((Component)this.transform.parent).gameObject)));
+        this.gameObject.GetComponent<Button>().onClick.AddListener(() => scContactsHandler.ContactButton(this.transform.parent.gameObject));
     }
 
     public virtual void Update()

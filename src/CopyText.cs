@@ -3,10 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Boo;
-using Boo.Lang;
-using UnityScript;
-using UnityScript.Lang;
 [Serializable]
 public class CopyText : MonoBehaviour
 {

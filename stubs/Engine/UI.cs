@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's UI, event and event-system modules (UnityEngine.UI,
-// UnityEngine.Events, UnityEngine.EventSystems, UnityEngine.Serialization): the components'
-// values and events as the client's scripts use them. Nothing is drawn or laid out by text.
+// UnityEngine.Events, UnityEngine.EventSystems): the components' values and events as the client's
+// scripts use them. Nothing is drawn or laid out by text.
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -117,9 +117,4 @@ namespace UnityEngine.EventSystems
 
 		public bool IsPointerOverGameObject(int pointerId) => pointerOver;
 	}
-}
-
-namespace UnityEngine.Serialization
-{
-	public class FormerlySerializedAsAttribute : System.Attribute { }
 }

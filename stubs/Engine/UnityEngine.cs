@@ -94,8 +94,6 @@ namespace UnityEngine
 		public override string name { get => owner.name; set => owner.name = value; }
 
 		public T GetComponent<T>() where T : Component => owner.GetComponent<T>();
-
-		public Component GetComponent(Type type) => owner.GetComponent(type);
 	}
 
 	public class MonoBehaviour : Component
