@@ -111,7 +111,6 @@ public class MessageHandler : MonoBehaviour
 
 	private static void HandleNotification(string message, Dictionary<string, object> additionalData, bool isActive)
 	{
-		GameObject gameObject;
 		string[] data = new string[]
 		{
 			(string)additionalData["Contact"],
@@ -120,15 +119,14 @@ public class MessageHandler : MonoBehaviour
 			(string)additionalData["YourNick"],
 			message
 		};
-		gameObject = GameObject.Find("EventSystem");
-		MessageHandler component = gameObject.GetComponent<MessageHandler>();
+		MessageHandler scMessageHandler = GameObject.Find("EventSystem").GetComponent<MessageHandler>();
 		if (isActive)
 		{
-			component.Popup(data);
+			scMessageHandler.Popup(data);
 		}
 		else
 		{
-			component.replyAction(data);
+			scMessageHandler.replyAction(data);
 		}
 	}
 
@@ -136,7 +134,7 @@ public class MessageHandler : MonoBehaviour
 	{
 		if (Data[0] != this.sContact || !this.scContactsHandler.oMessengerCanvas.active)
 		{
-			this.dataList.Add((object)Data);
+			this.dataList.Add(Data);
 		}
 	}
 
@@ -230,28 +228,21 @@ public class MessageHandler : MonoBehaviour
 	{
 		if (this.dataList.length > 0 && this.scContents.bDone)
 		{
-			string[] array = (string[])this.dataList.Shift();
-			this.scContents.Contact = array[0];
-			this.scContents.Nick = array[1];
-			this.scContents.PlayerID = array[2];
-			this.scContents.YourNick = array[3];
+			string[] data = (string[])this.dataList.Shift();
+			this.scContents.Contact = data[0];
+			this.scContents.Nick = data[1];
+			this.scContents.PlayerID = data[2];
+			this.scContents.YourNick = data[3];
 			if (this.sContact == "Bralazo")
 			{
 				this.scContents.uiMessage.font = this.OwnerFont;
 				this.scContents.bgColor = new Color(0.5f, 0.25f, 0.25f, 1f);
-				this.scContents.uiMessage.text = string.Concat(new string[]
-				{
-					"<color=#ffecac>",
-					array[1],
-					" says: \n",
-					array[4],
-					"</color>"
-				});
+				this.scContents.uiMessage.text = "<color=#ffecac>" + data[1] + " says: \n" + data[4] + "</color>";
 			}
 			else
 			{
 				this.scContents.bgColor = new Color(0.831f, 0.929f, 1f, 1f);
-				this.scContents.uiMessage.text = array[1] + " says: \n" + array[4];
+				this.scContents.uiMessage.text = data[1] + " says: \n" + data[4];
 			}
 			base.StartCoroutine(this.scContents.Run());
 		}
@@ -316,7 +307,7 @@ public class MessageHandler : MonoBehaviour
 					{
 						sTime = www.text.Substring(iStart, i - iStart);
 						DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-						time = time.AddMilliseconds((double)Convert.ToInt64(sTime));
+						time = time.AddMilliseconds(Convert.ToInt64(sTime));
 						if (time.ToLocalTime().ToShortDateString() != DateTime.UtcNow.ToLocalTime().ToShortDateString())
 						{
 							sTimeText = time.ToLocalTime().ToShortDateString() + " " + time.ToLocalTime().ToShortTimeString();
@@ -403,7 +394,7 @@ public class MessageHandler : MonoBehaviour
 				Vector2 position = tItem.GetComponent<RectTransform>().anchoredPosition;
 				position.y = this.iTextPos;
 				tItem.GetComponent<RectTransform>().anchoredPosition = position;
-				this.iTextPos = (int)(this.iTextPos + -(tItem.GetChild(0).GetChild(0).GetComponent<RectTransform>().rect.height + 32f * this.scContactsHandler.scSizeHandler.fRatio));
+				this.iTextPos = (int)(this.iTextPos - (tItem.GetChild(0).GetChild(0).GetComponent<RectTransform>().rect.height + 32f * this.scContactsHandler.scSizeHandler.fRatio));
 				Vector2 areaSize = this.oMessageArea.GetComponent<Image>().rectTransform.sizeDelta;
 				areaSize.y = -this.iTextPos;
 				this.oMessageArea.GetComponent<Image>().rectTransform.sizeDelta = areaSize;
@@ -426,9 +417,9 @@ public class MessageHandler : MonoBehaviour
 	{
 		if (uiMessageContainer.text != string.Empty)
 		{
-			string text = WWW.EscapeURL(uiMessageContainer.text);
+			string sMessage = WWW.EscapeURL(uiMessageContainer.text);
 			uiMessageContainer.text = string.Empty;
-			base.StartCoroutine(this.Send(text));
+			base.StartCoroutine(this.Send(sMessage));
 		}
 	}
 
@@ -459,7 +450,7 @@ public class MessageHandler : MonoBehaviour
 			Vector2 position = oItem.GetComponent<RectTransform>().anchoredPosition;
 			position.y = this.iTextPos;
 			oItem.GetComponent<RectTransform>().anchoredPosition = position;
-			this.iTextPos = (int)(this.iTextPos + -(oItem.transform.GetChild(0).GetChild(0).GetComponent<RectTransform>().rect.height + 32f * this.scContactsHandler.scSizeHandler.fRatio));
+			this.iTextPos = (int)(this.iTextPos - (oItem.transform.GetChild(0).GetChild(0).GetComponent<RectTransform>().rect.height + 32f * this.scContactsHandler.scSizeHandler.fRatio));
 			Vector2 areaSize = this.oMessageArea.GetComponent<RectTransform>().sizeDelta;
 			areaSize.y = -this.iTextPos;
 			this.oMessageArea.GetComponent<RectTransform>().sizeDelta = areaSize;
@@ -620,27 +611,27 @@ public class MessageHandler : MonoBehaviour
 
 	public virtual void FriendPush(string sNewPushKey)
 	{
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
+		Dictionary<string, object> notification = new Dictionary<string, object>();
 		this.sName = this.scContactsHandler.sName;
 		Hash contents = new Hash();
 		contents.Add("en", "New Friend found! Say hello!");
-		dictionary["contents"] = contents;
+		notification["contents"] = contents;
 		Hash data = new Hash();
 		data.Add("Contact", this.sName);
 		data.Add("Nick", this.sYourNick);
 		data.Add("PlayerID", this.sPushkey);
 		data.Add("YourNick", this.sNick);
-		dictionary["data"] = data;
-		dictionary["include_player_ids"] = new string[]
+		notification["data"] = data;
+		notification["include_player_ids"] = new string[]
 		{
 			sNewPushKey
 		};
-		dictionary["app_id"] = "YOUR_ONESIGNAL_APP_ID";
+		notification["app_id"] = "YOUR_ONESIGNAL_APP_ID";
 		Hash headings = new Hash();
 		headings.Add("en", "New Friend found!");
-		dictionary["headings"] = headings;
-		dictionary["isAndroid"] = true;
-		OneSignal.PostNotification(dictionary);
+		notification["headings"] = headings;
+		notification["isAndroid"] = true;
+		OneSignal.PostNotification(notification);
 	}
 
 	public virtual IEnumerator Block()
