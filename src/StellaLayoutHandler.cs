@@ -119,9 +119,6 @@ public class SizeHandler : MonoBehaviour {
 		fRatio				= fScreenDPI / 160f;
 
 		float	fAppBarHeight		= 56 * fRatio;
-		// Same as 56 * 1.5238096, about 85.3 units, scaled by fRatio.
-		float	fButtonWidth		= 56 * fRatio * 1.5238096f;
-		float	fButtonHeight		= 36 * fRatio;
 
 		fUserListHeight		= 96 * fRatio;
 		// Font sizes are rounded because Text.fontSize takes whole numbers; at ratio 1.5 these
@@ -135,10 +132,9 @@ public class SizeHandler : MonoBehaviour {
 		popupSize.y			= fPopupHeight;
 		uiPopupPanel.rectTransform.sizeDelta	= popupSize;
 		// The popup's vertical anchored position is set equal to its own new height.
-		var fScreenCenter	= uiPopupPanel.rectTransform.sizeDelta.y;
-		var anchoredPosition	= uiPopupPanel.rectTransform.anchoredPosition;
-		anchoredPosition.y	= fScreenCenter;
-		uiPopupPanel.rectTransform.anchoredPosition = anchoredPosition;
+		var popupPosition	= uiPopupPanel.rectTransform.anchoredPosition;
+		popupPosition.y		= uiPopupPanel.rectTransform.sizeDelta.y;
+		uiPopupPanel.rectTransform.anchoredPosition = popupPosition;
 
 		
 		uiPopupTitle.fontSize = (int)(fHeaderSize);
@@ -164,31 +160,31 @@ public class SizeHandler : MonoBehaviour {
 		uiContactsBottomBar.rectTransform.SetInsetAndSizeFromParentEdge( RectTransform.Edge.Bottom, 0, Mathf.Round(fAppBarHeight) 	);
 
 		float fIconOffset	= Mathf.Round(16 * fRatio);
-		var anchoredPosition2	= uiContactsAppIcon.rectTransform.anchoredPosition;
-		anchoredPosition2.x		= fIconOffset;
-		uiContactsAppIcon.rectTransform.anchoredPosition	= anchoredPosition2;
+		var iconPosition	= uiContactsAppIcon.rectTransform.anchoredPosition;
+		iconPosition.x		= fIconOffset;
+		uiContactsAppIcon.rectTransform.anchoredPosition	= iconPosition;
 		// Width is taken from the icon's current height so it comes out square; this reads rect
 		// after the anchored position change.
 		var fIconWidth		= uiContactsAppIcon.rectTransform.rect.height;
-		var sizeDelta		= uiContactsAppIcon.rectTransform.sizeDelta;
-		sizeDelta.x		= fIconWidth;
-		uiContactsAppIcon.rectTransform.sizeDelta	= sizeDelta;
+		var iconSize		= uiContactsAppIcon.rectTransform.sizeDelta;
+		iconSize.x		= fIconWidth;
+		uiContactsAppIcon.rectTransform.sizeDelta	= iconSize;
 
 		var	fNameOffset	= Mathf.Round(64 * fRatio);
-		var anchoredPosition3	= uiContactsAppName.rectTransform.anchoredPosition;
-		anchoredPosition3.x		= fNameOffset;
-		uiContactsAppName.rectTransform.anchoredPosition	= anchoredPosition3;
+		var namePosition	= uiContactsAppName.rectTransform.anchoredPosition;
+		namePosition.x		= fNameOffset;
+		uiContactsAppName.rectTransform.anchoredPosition	= namePosition;
 
 		var fLogoutOffset	= Mathf.Round(-16 * fRatio);
-		var anchoredPosition4	= uiContactsAppLogout.rectTransform.anchoredPosition;
-		anchoredPosition4.x		= fLogoutOffset;
-		uiContactsAppLogout.rectTransform.anchoredPosition	= anchoredPosition4;
+		var logoutPosition	= uiContactsAppLogout.rectTransform.anchoredPosition;
+		logoutPosition.x		= fLogoutOffset;
+		uiContactsAppLogout.rectTransform.anchoredPosition	= logoutPosition;
 		var fLogoutWidth	= uiContactsAppLogout.rectTransform.rect.height;
-		var sizeDelta2		= uiContactsAppLogout.rectTransform.sizeDelta;
-		sizeDelta2.x		= fLogoutWidth;
-		uiContactsAppLogout.rectTransform.sizeDelta	= sizeDelta2;
+		var logoutSize		= uiContactsAppLogout.rectTransform.sizeDelta;
+		logoutSize.x		= fLogoutWidth;
+		uiContactsAppLogout.rectTransform.sizeDelta	= logoutSize;
 
-		int fBottomArea		= 0;
+		float fBottomArea	= 0;
 		var offsetMin		= uiContactsArea.rectTransform.offsetMin;
 		offsetMin.y			= fBottomArea;
 		uiContactsArea.rectTransform.offsetMin		= offsetMin;
@@ -208,28 +204,28 @@ public class SizeHandler : MonoBehaviour {
 		uiMessengerArea.rectTransform.SetInsetAndSizeFromParentEdge( RectTransform.Edge.Top, fAppBarHeight, Screen.height-Mathf.Round(fAppBarHeight)*2 );
 		uiMessengerArea.rectTransform.SetInsetAndSizeFromParentEdge( RectTransform.Edge.Bottom, fAppBarHeight, Screen.height-Mathf.Round(fAppBarHeight)*2 );
 
-		var fIconOffset2		= Mathf.Round(16 * fRatio);
-		var anchoredPosition5	= uiMessengerAppIcon.rectTransform.anchoredPosition;
-		anchoredPosition5.x		= fIconOffset2;
-		uiMessengerAppIcon.rectTransform.anchoredPosition	= anchoredPosition5;
-		var fIconWidth2		= uiMessengerAppIcon.rectTransform.rect.height;
-		var sizeDelta3		= uiMessengerAppIcon.rectTransform.sizeDelta;
-		sizeDelta3.x		= fIconWidth2;
-		uiMessengerAppIcon.rectTransform.sizeDelta	= sizeDelta3;
+		var fMessengerIconOffset		= Mathf.Round(16 * fRatio);
+		var messengerIconPosition	= uiMessengerAppIcon.rectTransform.anchoredPosition;
+		messengerIconPosition.x		= fMessengerIconOffset;
+		uiMessengerAppIcon.rectTransform.anchoredPosition	= messengerIconPosition;
+		var fMessengerIconWidth		= uiMessengerAppIcon.rectTransform.rect.height;
+		var messengerIconSize		= uiMessengerAppIcon.rectTransform.sizeDelta;
+		messengerIconSize.x		= fMessengerIconWidth;
+		uiMessengerAppIcon.rectTransform.sizeDelta	= messengerIconSize;
 		
-		var	fNameOffset2	= Mathf.Round(64 * fRatio);
-		var anchoredPosition6	= uiMessengerAppName.rectTransform.anchoredPosition;
-		anchoredPosition6.x		= fNameOffset2;
-		uiMessengerAppName.rectTransform.anchoredPosition	= anchoredPosition6;
+		var	fMessengerNameOffset	= Mathf.Round(64 * fRatio);
+		var messengerNamePosition	= uiMessengerAppName.rectTransform.anchoredPosition;
+		messengerNamePosition.x		= fMessengerNameOffset;
+		uiMessengerAppName.rectTransform.anchoredPosition	= messengerNamePosition;
 
 		var fOptionOffset	= Mathf.Round(-16 * fRatio);
-		var anchoredPosition7	= uiMessengerAppOption.rectTransform.anchoredPosition;
-		anchoredPosition7.x		= fOptionOffset;
-		uiMessengerAppOption.rectTransform.anchoredPosition	= anchoredPosition7;
+		var optionPosition	= uiMessengerAppOption.rectTransform.anchoredPosition;
+		optionPosition.x		= fOptionOffset;
+		uiMessengerAppOption.rectTransform.anchoredPosition	= optionPosition;
 		var fOptionWidth	= uiMessengerAppOption.rectTransform.rect.height;
-		var sizeDelta4		= uiMessengerAppOption.rectTransform.sizeDelta;
-		sizeDelta4.x		= fOptionWidth;
-		uiMessengerAppOption.rectTransform.sizeDelta	= sizeDelta4;
+		var optionSize		= uiMessengerAppOption.rectTransform.sizeDelta;
+		optionSize.x		= fOptionWidth;
+		uiMessengerAppOption.rectTransform.sizeDelta	= optionSize;
 	}
 	
 	public void TabletLayout () {
