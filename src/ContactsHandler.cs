@@ -82,45 +82,33 @@ public class ContactsHandler : MonoBehaviour {
 			oFindButton.transform.GetChild (0).gameObject.active = false;
 			oFindIndicator.active = true;
 
-			Color colorOne = new Color (1f, (112 / 255f), (112 / 255f), 1f);
-			ColorBlock colorsOne = oFindButton.GetComponent<Button> ().colors;
-			Color colorTwo = colorOne;
-			colorsOne.normalColor = colorTwo;
-			oFindButton.GetComponent<Button> ().colors = colorsOne;
+			ColorBlock normalColors = oFindButton.GetComponent<Button> ().colors;
+			normalColors.normalColor = new Color (1f, 112 / 255f, 112 / 255f, 1f);
+			oFindButton.GetComponent<Button> ().colors = normalColors;
 
-			Color colorThree = new Color(1f, (112 / 255f), (112 / 255f), 1f);
-			ColorBlock colorsTwo = oFindButton.GetComponent<Button> ().colors;
-			Color colorFour = colorThree;
-			colorsTwo.highlightedColor = colorFour;
-			oFindButton.GetComponent<Button> ().colors = colorsTwo;
+			ColorBlock highlightedColors = oFindButton.GetComponent<Button> ().colors;
+			highlightedColors.highlightedColor = new Color (1f, 112 / 255f, 112 / 255f, 1f);
+			oFindButton.GetComponent<Button> ().colors = highlightedColors;
 
-			Color colorFive = new Color (251 / 255f, (27 / 255f), (27 / 255f), 1f);
-			ColorBlock colorsThree = oFindButton.GetComponent<Button> ().colors;
-			Color colorSix = colorFive;
-			colorsThree.pressedColor = colorSix;
-			oFindButton.GetComponent<Button> ().colors = colorsThree;
+			ColorBlock pressedColors = oFindButton.GetComponent<Button> ().colors;
+			pressedColors.pressedColor = new Color (251 / 255f, 27 / 255f, 27 / 255f, 1f);
+			oFindButton.GetComponent<Button> ().colors = pressedColors;
 		} else {
 			oFindButton.transform.GetChild (1).gameObject.active = false;
 			oFindButton.transform.GetChild (0).gameObject.active = true;
 			oFindIndicator.active = false;
 
-			Color colorOne = new Color (112 / 255f, (196 / 255f), 1f, 1f);
-			ColorBlock colorsOne = oFindButton.GetComponent<Button> ().colors;
-			Color colorTwo = colorOne;
-			colorsOne.normalColor = colorTwo;
-			oFindButton.GetComponent<Button> ().colors = colorsOne;
+			ColorBlock normalColors = oFindButton.GetComponent<Button> ().colors;
+			normalColors.normalColor = new Color (112 / 255f, 196 / 255f, 1f, 1f);
+			oFindButton.GetComponent<Button> ().colors = normalColors;
 
-			Color colorThree = new Color (112 / 255f, (196 / 255f), 1f, 1f);
-			ColorBlock colorsTwo = oFindButton.GetComponent<Button> ().colors;
-			Color colorFour = colorThree;
-			colorsTwo.highlightedColor = colorFour;
-			oFindButton.GetComponent<Button> ().colors = colorsTwo;
+			ColorBlock highlightedColors = oFindButton.GetComponent<Button> ().colors;
+			highlightedColors.highlightedColor = new Color (112 / 255f, 196 / 255f, 1f, 1f);
+			oFindButton.GetComponent<Button> ().colors = highlightedColors;
 
-			Color colorFive = new Color (27 / 255f, (158 / 255f), 1f, 1f);
-			ColorBlock colorsThree = oFindButton.GetComponent<Button> ().colors;
-			Color colorSix = colorFive;
-			colorsThree.pressedColor = colorSix;
-			oFindButton.GetComponent<Button> ().colors = colorsThree;
+			ColorBlock pressedColors = oFindButton.GetComponent<Button> ().colors;
+			pressedColors.pressedColor = new Color (27 / 255f, 158 / 255f, 1f, 1f);
+			oFindButton.GetComponent<Button> ().colors = pressedColors;
 		}
 
 		oOverlayCanvas.active = true;
@@ -522,45 +510,33 @@ public class ContactsHandler : MonoBehaviour {
 			oFindButton.transform.GetChild (0).gameObject.active = false;
 			oFindIndicator.active = true;
 
-			Color colorOne = new Color (1f, (112 / 255f), (112 / 255f), 1f);
-			ColorBlock colorsOne = oFindButton.GetComponent<Button> ().colors;
-			Color colorTwo = colorOne;
-			colorsOne.normalColor = colorTwo;
-			oFindButton.GetComponent<Button> ().colors = colorsOne;
+			ColorBlock normalColors = oFindButton.GetComponent<Button> ().colors;
+			normalColors.normalColor = new Color (1f, 112 / 255f, 112 / 255f, 1f);
+			oFindButton.GetComponent<Button> ().colors = normalColors;
 
-			Color colorThree = new Color(1f, (112 / 255f), (112 / 255f), 1f);
-			ColorBlock colorsTwo = oFindButton.GetComponent<Button> ().colors;
-			Color colorFour = colorThree;
-			colorsTwo.highlightedColor = colorFour;
-			oFindButton.GetComponent<Button> ().colors = colorsTwo;
+			ColorBlock highlightedColors = oFindButton.GetComponent<Button> ().colors;
+			highlightedColors.highlightedColor = new Color (1f, 112 / 255f, 112 / 255f, 1f);
+			oFindButton.GetComponent<Button> ().colors = highlightedColors;
 
-			Color colorFive = new Color (251 / 255f, (27 / 255f), (27 / 255f), 1f);
-			ColorBlock colorsThree = oFindButton.GetComponent<Button> ().colors;
-			Color colorSix = colorFive;
-			colorsThree.pressedColor = colorSix;
-			oFindButton.GetComponent<Button> ().colors = colorsThree;
+			ColorBlock pressedColors = oFindButton.GetComponent<Button> ().colors;
+			pressedColors.pressedColor = new Color (251 / 255f, 27 / 255f, 27 / 255f, 1f);
+			oFindButton.GetComponent<Button> ().colors = pressedColors;
 		} else {
 			oFindButton.transform.GetChild (1).gameObject.active = false;
 			oFindButton.transform.GetChild (0).gameObject.active = true;
 			oFindIndicator.active = false;
 
-			Color colorOne = new Color (112 / 255f, (196 / 255f), 1f, 1f);
-			ColorBlock colorsOne = oFindButton.GetComponent<Button> ().colors;
-			Color colorTwo = colorOne;
-			colorsOne.normalColor = colorTwo;
-			oFindButton.GetComponent<Button> ().colors = colorsOne;
+			ColorBlock normalColors = oFindButton.GetComponent<Button> ().colors;
+			normalColors.normalColor = new Color (112 / 255f, 196 / 255f, 1f, 1f);
+			oFindButton.GetComponent<Button> ().colors = normalColors;
 
-			Color colorThree = new Color (112 / 255f, (196 / 255f), 1f, 1f);
-			ColorBlock colorsTwo = oFindButton.GetComponent<Button> ().colors;
-			Color colorFour = colorThree;
-			colorsTwo.highlightedColor = colorFour;
-			oFindButton.GetComponent<Button> ().colors = colorsTwo;
+			ColorBlock highlightedColors = oFindButton.GetComponent<Button> ().colors;
+			highlightedColors.highlightedColor = new Color (112 / 255f, 196 / 255f, 1f, 1f);
+			oFindButton.GetComponent<Button> ().colors = highlightedColors;
 
-			Color colorFive = new Color (27 / 255f, (158 / 255f), 1f, 1f);
-			ColorBlock colorsThree = oFindButton.GetComponent<Button> ().colors;
-			Color colorSix = colorFive;
-			colorsThree.pressedColor = colorSix;
-			oFindButton.GetComponent<Button> ().colors = colorsThree;
+			ColorBlock pressedColors = oFindButton.GetComponent<Button> ().colors;
+			pressedColors.pressedColor = new Color (27 / 255f, 158 / 255f, 1f, 1f);
+			oFindButton.GetComponent<Button> ().colors = pressedColors;
 		}
 	}
 
