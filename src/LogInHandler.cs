@@ -197,7 +197,6 @@ public class LogInHandler : MonoBehaviour
 		
 		sName = oName.GetComponent<InputField>().text;
 		sPassword = oPassword.GetComponent<InputField>().text;
-		string sConfirm = oConfirm.GetComponent<InputField>().text;
 		sAge = oAge.GetComponent<InputField>().text;
 		
 		string sRegisterURL = sURL + "checkname.php?name=" + WWW.EscapeURL(sName);
