@@ -317,15 +317,18 @@ public class ClientTests : IDisposable
 		Send("bobby", "alice", "first");
 		LogIn("alice");
 		OpenChat(0);
-		Send("bobby", "alice", "second");
-		Until(() => Messages.childCount == 2);
+		string second = Send("bobby", "alice", "second").ToString();
+		MessageHandler messenger = Get<MessageHandler>("EventSystem");
+		Until(() => messenger.sLastMessageTime == second);
+		Assert.Equal(2, Messages.childCount);
 		Assert.Equal("second", MessageText(1));
-		// In the next poll a line of her own, sent from another phone, comes before the contact's.
-		float polled = Time.time;
+		// In the next poll a line of her own, sent from another phone, comes before the contact's;
+		// that one poll shows the contact's line.
 		Send("alice", "bobby", "from my other phone");
-		Send("bobby", "alice", "third");
-		Until(() => Messages.childCount == 3);
-		Assert.InRange(Time.time - polled, 0f, 7f);
+		long third = Send("bobby", "alice", "third");
+		Until(() => messenger.sLastMessageTime != second);
+		Assert.Equal(third.ToString(), messenger.sLastMessageTime);
+		Assert.Equal(3, Messages.childCount);
 		Assert.Equal("third", MessageText(2));
 
 		Run("tap Messenger/AppBar/Back");
